@@ -1,0 +1,42 @@
+using System.Runtime.CompilerServices;
+using TalmeNiaCommunicationsLib;
+
+namespace EvsaLia.ClientHandlers
+{
+    /// <summary>
+    /// Handles the server's answer to a password change request and passes the boolean result to
+    /// every OnChangePassword subscriber.
+    /// </summary>
+    public class ChangePassword : IClientHandler
+    {
+        #region Vars
+        private static ChangePasswordResponse e;
+        public Commands command { get { return Commands.changePassword; } }
+        #endregion
+        #region Events
+        public static event ChangePasswordResponse OnChangePassword
+        {
+            // Synchronized locks on the type because the accessor is static, so concurrent
+            // subscriptions cannot lose one another.
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add { e += value; }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove { e -= value; }
+        }
+        #endregion
+        #region ClientHandler
+        public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
+        {
+            // With no subscribers the answer is dropped without reading the message.
+            if (e != null)
+            {
+                object[] o = message.GetParams();
+                // The first parameter must be a boolean; another type throws InvalidCastException
+                // here.
+                e((bool)o[0]);
+            }
+        }
+        #endregion
+    }
+    public delegate void ChangePasswordResponse(bool result);
+}
