@@ -12,8 +12,9 @@ namespace Examples {
 			Array.Copy(args, 1, rest, 0, rest.Length);
 			switch(name) {
 				case "setup": return SetupExample.Run(rest);
+				case "handlers": return HandlersExample.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe setup ...");
+			Console.Error.WriteLine("usage: Examples.exe setup|handlers ...");
 			return 2;
 		}
 	}
