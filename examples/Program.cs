@@ -13,8 +13,9 @@ namespace Examples {
 			switch(name) {
 				case "setup": return SetupExample.Run(rest);
 				case "handlers": return HandlersExample.Run(rest);
+				case "skins": return SkinsExample.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe setup|handlers ...");
+			Console.Error.WriteLine("usage: Examples.exe setup|handlers|skins ...");
 			return 2;
 		}
 	}
