@@ -14,8 +14,9 @@ namespace Examples {
 				case "setup": return SetupExample.Run(rest);
 				case "handlers": return HandlersExample.Run(rest);
 				case "skins": return SkinsExample.Run(rest);
+				case "xpo": return XpoExample.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe setup|handlers|skins ...");
+			Console.Error.WriteLine("usage: Examples.exe setup|handlers|skins|xpo ...");
 			return 2;
 		}
 	}

@@ -4,7 +4,6 @@ using System.Data;
 using System.ComponentModel.Design;
 using System.ComponentModel.Design.Serialization;
 using System.Reflection;
-using DevExpress.Xpo.Metadata.Helpers;
 
 namespace DevExpress.Xpo.Metadata
 {
