@@ -6,4 +6,4 @@ cd "$(dirname "$0")/.."
 dotnet build
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 scratch=$(mktemp -d)
-MONO_IOMAP=all MONO_REGISTRY_PATH="$scratch" HOME="$scratch" xvfb-run -a mono --debug "$runner" tests/bin/Debug/net48/Tests.dll "$@"
+MONO_IOMAP=all MONO_REGISTRY_PATH="$scratch" HOME="$scratch" xvfb-run -a mono --debug "$runner" tests/bin/Debug/net48/Tests.dll -noshadow -parallel none "$@"
