@@ -15,8 +15,9 @@ namespace Examples {
 				case "handlers": return HandlersExample.Run(rest);
 				case "skins": return SkinsExample.Run(rest);
 				case "xpo": return XpoExample.Run(rest);
+				case "chart": return ChartExample.Run(rest);
 			}
-			Console.Error.WriteLine("usage: Examples.exe setup|handlers|skins|xpo ...");
+			Console.Error.WriteLine("usage: Examples.exe setup|handlers|skins|xpo|chart ...");
 			return 2;
 		}
 	}

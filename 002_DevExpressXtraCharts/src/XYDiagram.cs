@@ -5,11 +5,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Web.UI;
 using DevExpress.XtraCharts.Native;
-using DevExpress.Utils.Serializing;
 using System.ComponentModel.Design.Serialization;
 using System.Reflection;
 using System.Globalization;
-using DevExpress.XtraCharts.Design;
 
 namespace DevExpress.XtraCharts {
 	[TypeConverter(typeof(XYDiagram.TypeConverter))]
