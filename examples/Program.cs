@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Examples {
 	/// <summary>
@@ -7,10 +8,8 @@ namespace Examples {
 	static class Program {
 		[STAThread]
 		static int Main(string[] args) {
-			string name = args.Length > 0 ? args[0] : "";
-			string[] rest = new string[Math.Max(0, args.Length - 1)];
-			Array.Copy(args, 1, rest, 0, rest.Length);
-			switch(name) {
+			string[] rest = args.Skip(1).ToArray();
+			switch(args.FirstOrDefault()) {
 				case "setup": return SetupExample.Run(rest);
 				case "handlers": return HandlersExample.Run(rest);
 				case "skins": return SkinsExample.Run(rest);
