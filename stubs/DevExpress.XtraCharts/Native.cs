@@ -112,15 +112,9 @@ namespace DevExpress.XtraCharts.Native {
 		}
 	}
 	public class DiagramViewData {
-		private readonly Rectangle bounds;
-		public DiagramViewData(Rectangle bounds) {
-			this.bounds = bounds;
-		}
-		public Rectangle Bounds { get { return bounds; } }
 	}
 	public class XYDiagramViewData : DiagramViewData {
-		public XYDiagramViewData(Rectangle diagramBounds, XYDiagramCoordsCalculator coordsCalculator, AxisViewData axisXViewData, AxisViewData axisYViewData)
-			: base(diagramBounds) {
+		public XYDiagramViewData(Rectangle diagramBounds, XYDiagramCoordsCalculator coordsCalculator, AxisViewData axisXViewData, AxisViewData axisYViewData) {
 			CoordsCalculator = coordsCalculator;
 			AxisXViewData = axisXViewData;
 			AxisYViewData = axisYViewData;
@@ -245,7 +239,6 @@ namespace DevExpress.XtraCharts.Native {
 	/// <summary>A node of the drawing: draws itself, then its children in order.</summary>
 	public class GraphicsCommand {
 		private readonly List<GraphicsCommand> children = new List<GraphicsCommand>();
-		public IList<GraphicsCommand> Children { get { return children; } }
 		public void AddChildCommand(GraphicsCommand command) {
 			if(command != null)
 				children.Add(command);
