@@ -13,6 +13,7 @@ namespace Tests {
 		class Game : IGamePatch {
 			public string KeyPath;
 			public int PostPatched;
+			public bool FailPrePatch;
 			public AppConfig AppConfig() { return new AppConfig(); }
 			public string KeyFileName { get { return "game.exe"; } }
 			public string HashFileName { get { return "game.exe"; } }
@@ -23,7 +24,7 @@ namespace Tests {
 			public bool ValidateKeyFilePath(string exePath) { return File.Exists(exePath); }
 			public string FindKeyFilePath() { return KeyPath; }
 			public DiskSpaceUsage DiskSpaceUsage { get { return new DiskSpaceUsage(1, 1, 1, 1, 1); } }
-			public void OnPrePatch(string updateDirectory) { }
+			public void OnPrePatch(string updateDirectory) { if(FailPrePatch) throw new IOException("hook failed"); }
 			public void OnPostPatch(string updateDirectory) { PostPatched++; }
 		}
 
@@ -33,6 +34,7 @@ namespace Tests {
 		readonly List<string> log = new List<string>();
 		readonly AutoResetEvent finished = new AutoResetEvent(false);
 		bool succeeded;
+		int finishings;
 		ApplyPatch patcher;
 
 		public PatchEngineTests() {
@@ -46,7 +48,7 @@ namespace Tests {
 			patcher.ProgressMessage += s => log.Add("progress " + s.Trim());
 			patcher.WarningMessage += s => log.Add("warning " + s);
 			patcher.ErrorMessage += s => log.Add("error " + s.Trim());
-			patcher.Finished += success => { succeeded = success; finished.Set(); };
+			patcher.Finished += success => { succeeded = success; finishings++; finished.Set(); };
 		}
 
 		static byte[] Patch(params string[] nameAndText) {
@@ -59,6 +61,9 @@ namespace Tests {
 		bool Run(bool safeMode, byte[] engine, byte[] patch) {
 			patcher.Patch(safeMode, engine, patch);
 			Assert.True(finished.WaitOne(TimeSpan.FromSeconds(20)));
+			// Patch ignores a call while the last run's thread is still ending.
+			while(patcher.PatchInProgress)
+				Thread.Sleep(10);
 			return succeeded;
 		}
 
@@ -102,6 +107,23 @@ namespace Tests {
 			log.Clear();
 			Assert.False(Run(false, new byte[] { 1, 2, 3 }, Patch()));
 			Assert.Contains("error Can not load patchw32.torveza.dll Error Code = 193", log);
+		}
+
+		[Fact]
+		public void AFailingHookOrEngineStepFinishesOnceAsFailed() {
+			// The pre-patch hook throws: nothing is patched.
+			File.WriteAllText(Path.Combine(root, "bin", "data.txt"), "old");
+			game.FailPrePatch = true;
+			Assert.False(Run(false, Engine, Patch(@"bin\data.txt", "new")));
+			Assert.Equal("old", Read("bin/data.txt"));
+			Assert.Equal(1, finishings);
+
+			// After a run that succeeded, a run whose engine start throws is no success.
+			game.FailPrePatch = false;
+			Assert.True(Run(false, Engine, Patch(@"bin\data.txt", "new")));
+			patcher.FileProgressChanged += percent => { throw new IOException("subscriber failed"); };
+			Assert.False(Run(false, Engine, Patch(@"bin\data.txt", "newer")));
+			Assert.Equal(3, finishings);
 		}
 	}
 }

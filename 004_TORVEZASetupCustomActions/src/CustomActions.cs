@@ -167,7 +167,8 @@ namespace TORVEZA.Setup.CustomActions
 				{
 				}
 
-				// Configure application for full-access permission.
+				// Let users create their own files in the application folder; the rule is not
+				// inherited and grants no delete, so the installed files stay as they are.
 				// se warning: http://support.microsoft.com/kb/926470
 				try
 				{
@@ -181,13 +182,10 @@ namespace TORVEZA.Setup.CustomActions
 						System.Security.AccessControl.FileSystemRights.ReadExtendedAttributes |
 						System.Security.AccessControl.FileSystemRights.WriteExtendedAttributes |
 						System.Security.AccessControl.FileSystemRights.ExecuteFile |
-						System.Security.AccessControl.FileSystemRights.DeleteSubdirectoriesAndFiles |
 						System.Security.AccessControl.FileSystemRights.ReadAttributes |
 						System.Security.AccessControl.FileSystemRights.WriteAttributes |
-						System.Security.AccessControl.FileSystemRights.Delete |
 						System.Security.AccessControl.FileSystemRights.ReadPermissions,
-						System.Security.AccessControl.InheritanceFlags.ObjectInherit |
-						System.Security.AccessControl.InheritanceFlags.ContainerInherit,
+						System.Security.AccessControl.InheritanceFlags.None,
 						System.Security.AccessControl.PropagationFlags.None,
 						System.Security.AccessControl.AccessControlType.Allow));
 					Directory.SetAccessControl( dir_install, sec );

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace GuidGenerator {
@@ -70,16 +71,22 @@ namespace GuidGenerator {
 			// selection when unfocused.
 			textBoxGuid.Select();
 			textBoxGuid.SelectAll();
-			// Clipboard access needs an STA thread, and throws if another process holds the
-			// clipboard.
-			Clipboard.SetText(textBoxGuid.Text);
+			// Clipboard access needs an STA thread; a clipboard that another process holds is left
+			// as it is.
+			try {
+				Clipboard.SetText(textBoxGuid.Text);
+			} catch(ExternalException) {
+			}
 		}
 
 		private void buttonGenerate_Click(Object sender, EventArgs e) {
 			textBoxGuid.Text = Guid.NewGuid().ToString();
 			textBoxGuid.Select();
 			textBoxGuid.SelectAll();
-			Clipboard.SetText(textBoxGuid.Text);
+			try {
+				Clipboard.SetText(textBoxGuid.Text);
+			} catch(ExternalException) {
+			}
 		}
 
 		private void buttonClose_Click(Object sender, EventArgs e) {

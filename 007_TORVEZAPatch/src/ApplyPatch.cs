@@ -294,8 +294,8 @@ namespace TORVEZA.Patch
 
         /// <summary>
         /// The order is: pre-patch hook, validation, extraction, engine run, post-patch hook,
-        /// cleanup, then Finished. A failed validation returns before anything is extracted, so
-        /// there is nothing to clean up.
+        /// cleanup, then Finished. A failed pre-patch hook or validation returns before anything
+        /// is extracted, so there is nothing to clean up.
         /// </summary>
         private void ThreadMethod()
         {
@@ -310,6 +310,8 @@ namespace TORVEZA.Patch
 
                 if (Finished != null)
                     Finished(false);
+
+                return;
             }
             #endregion run custom code before patch
 
@@ -339,8 +341,8 @@ namespace TORVEZA.Patch
             {
                 OnProgress(err.ToString() + "\n");
 
-                if (Finished != null)
-                    Finished(false);
+                // Finished is raised once, after the cleanup below.
+                _success = false;
             }
             #endregion extract patch API and execute
 

@@ -131,6 +131,7 @@ namespace TORVEZA.Patch {
             }
             // Both a missing value and a non-string value end up as null.
             var installationDirectory = (key.GetValue(registryKeyInstallationDirectory)) as string;
+            key.Close();
             if(installationDirectory == null) {
                 return null;
             }

@@ -51,6 +51,8 @@ namespace TORVEZA.Patch
         private volatile bool _abort;
         private string _updateDirectory;
         private string _patchingFilePath = string.Empty;
+        // A non-zero answer to the engine's callback; one buffer serves every call.
+        private static readonly IntPtr Continue = Marshal.StringToHGlobalAnsi("");
 
         /// <summary>
         /// Blocks until the engine returns, and returns true only for result 0. Example command
@@ -70,6 +72,7 @@ namespace TORVEZA.Patch
             _abort = false;
             _numFiles = 0;
             _numFilesComplete = 0;
+            _patchingFilePath = string.Empty;
 
             IntPtr hDll = RTPatchNativeMethods.LoadLibrary(PatchDllName);
 
@@ -84,15 +87,27 @@ namespace TORVEZA.Patch
             // "@12" is the stdcall decoration for 12 bytes of arguments, meaning three 4-byte
             // parameters.
             IntPtr hFunction = RTPatchNativeMethods.GetProcAddress(hDll, "RTPatchApply32@12");
+            if (hFunction == IntPtr.Zero)
+            {
+                OnError(StringTable.CantLoadDll + " Error Code = " + RTPatchNativeMethods.GetLastError().ToString());
+                RTPatchNativeMethods.FreeLibrary(hDll);
+                return false;
+            }
             RTPatchNativeMethods.MyRTPatchApply patchApply
                     = (RTPatchNativeMethods.MyRTPatchApply)Marshal.GetDelegateForFunctionPointer(
                                         hFunction, typeof(RTPatchNativeMethods.MyRTPatchApply));
 
-            uint result = patchApply(cmdline, new RTPatchNativeMethods.PatchCallback( OnPatchUpdate), true);
-
-            // The DLL is freed before returning so its extracted file is no longer locked and can
-            // be deleted.
-            RTPatchNativeMethods.FreeLibrary(hDll);
+            uint result;
+            try
+            {
+                result = patchApply(cmdline, new RTPatchNativeMethods.PatchCallback( OnPatchUpdate), true);
+            }
+            finally
+            {
+                // The DLL is freed before returning so its extracted file is no longer locked and can
+                // be deleted.
+                RTPatchNativeMethods.FreeLibrary(hDll);
+            }
 
             if (result != 0)
             {
@@ -215,7 +230,7 @@ namespace TORVEZA.Patch
                     break;
             }
 
-            IntPtr result = Marshal.StringToHGlobalAnsi("");
+            IntPtr result = Continue;
             if (_abort)
             {
                 result = new IntPtr(0);

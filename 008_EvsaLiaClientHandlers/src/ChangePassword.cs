@@ -28,12 +28,13 @@ namespace EvsaLia.ClientHandlers
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // With no subscribers the answer is dropped without reading the message.
-            if (e != null)
+            ChangePasswordResponse handler = e;
+            if (handler != null)
             {
                 object[] o = message.GetParams();
                 // The first parameter must be a boolean; another type throws InvalidCastException
                 // here.
-                e((bool)o[0]);
+                handler((bool)o[0]);
             }
         }
         #endregion

@@ -28,11 +28,12 @@ namespace EvsaLia.ClientHandlers
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // If nobody subscribed, the message is ignored unread.
-            if (i != null)
+            EmailUsernameResponse handler = i;
+            if (handler != null)
             {
                 object[] o = message.GetParams();
                 // Casting assumes the first parameter is a boolean; any other value throws.
-                i((bool)o[0]);
+                handler((bool)o[0]);
             }
         }
         #endregion

@@ -28,11 +28,12 @@ namespace EvsaLia.ClientHandlers
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // Without subscribers the answer is discarded before its parameters are read.
-            if (r != null)
+            ResetPasswordResponse handler = r;
+            if (handler != null)
             {
                 object[] o = message.GetParams();
                 // The first parameter has to be a boolean, or the cast throws.
-                r((bool)o[0]);
+                handler((bool)o[0]);
             }
         }
         #endregion

@@ -58,18 +58,20 @@ namespace DevExpress.Xpo.Metadata {
 			}
 		}
 		private void CreateAccessor() {
+			// Built in a local and published once, so another thread never sees the unwrapped accessor.
+			IFieldAccessor fieldAccessor;
 			if(XpoDefault.UseFastAccessors) {
-				this.fieldAccessor=(IFieldAccessor)accessors[Info];
-				if(this.fieldAccessor==null) {
+				fieldAccessor=(IFieldAccessor)accessors[Info];
+				if(fieldAccessor==null) {
 					lock(accessors) {
-						this.fieldAccessor=(IFieldAccessor)accessors[Info];
-						if(this.fieldAccessor==null) {
+						fieldAccessor=(IFieldAccessor)accessors[Info];
+						if(fieldAccessor==null) {
 							DynamicMethod getter=new DynamicMethod(string.Empty, typeof(object), new Type[] { typeof(object) }, Info.DeclaringType);
 							CreateGetter(getter.GetILGenerator());
 							DynamicMethod setter=new DynamicMethod(string.Empty, null, new Type[] { typeof(object), typeof(object) }, Info.DeclaringType);
 							CreateSetter(setter.GetILGenerator());
-							this.fieldAccessor=new DelegateFieldAccessor((GetValueDelegate)getter.CreateDelegate(typeof(GetValueDelegate)),(SetValueDelegate)setter.CreateDelegate(typeof(SetValueDelegate)));
-							accessors[Info]=this.fieldAccessor;
+							fieldAccessor=new DelegateFieldAccessor((GetValueDelegate)getter.CreateDelegate(typeof(GetValueDelegate)),(SetValueDelegate)setter.CreateDelegate(typeof(SetValueDelegate)));
+							accessors[Info]=fieldAccessor;
 						}
 					}
 				}
@@ -77,13 +79,14 @@ namespace DevExpress.Xpo.Metadata {
 			else {
 				// Without fast accessors the member itself serves as the accessor, using its
 				// reflection-based IFieldAccessor.
-				this.fieldAccessor=this;
+				fieldAccessor=this;
 			}
 			// Wrapping happens after caching, so the shared cached accessor always works on the
 			// struct value itself.
 			if(ValueParent!=null) {
-				this.fieldAccessor=new ValueParentAccessor(ValueParent,this.fieldAccessor);
+				fieldAccessor=new ValueParentAccessor(ValueParent,fieldAccessor);
 			}
+			this.fieldAccessor=fieldAccessor;
 		}
 		private IFieldAccessor Accessor {
 			get {

@@ -9,12 +9,12 @@ namespace DevExpress.Xpo.Metadata {
 		}
 		protected override void EmitGetter(ILGenerator ilGenerator) {
 			MethodInfo get = info.GetGetMethod(true);
-			// Non-virtual getters use Call, which also fits a struct value reached by address.
-			ilGenerator.Emit(get.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, get);
+			// Non-virtual getters and those of a struct, reached by address, use Call.
+			ilGenerator.Emit(get.IsVirtual && !info.DeclaringType.IsValueType ? OpCodes.Callvirt : OpCodes.Call, get);
 		}
 		protected override void EmitSetter(ILGenerator ilGenerator) {
 			MethodInfo set = info.GetSetMethod(true);
-			ilGenerator.Emit(set.IsVirtual ? OpCodes.Callvirt : OpCodes.Call, set);
+			ilGenerator.Emit(set.IsVirtual && !info.DeclaringType.IsValueType ? OpCodes.Callvirt : OpCodes.Call, set);
 		}
 		public ReflectionPropertyInfo(XPClassInfo owner, PropertyInfo pinfo, XPMemberInfo valueParent): base(owner, pinfo, valueParent, !pinfo.CanWrite) {
 			info=pinfo;
