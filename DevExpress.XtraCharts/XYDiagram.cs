@@ -493,17 +493,17 @@ namespace DevExpress.XtraCharts {
 			if (borderThickness > 0) {
 				int borderThicknessFirst = ThicknessUtils.HalfFirst(borderThickness, null);
 				int borderThicknessSecond = ThicknessUtils.HalfSecond(borderThickness, null);
-				int binderLeft = mappingBounds.Left - borderThicknessFirst;
-				int binderRight = mappingBounds.Right - borderThicknessSecond + 1;
-				int binderTop = mappingBounds.Top - borderThicknessFirst;
-				int binderBottom = mappingBounds.Bottom - borderThicknessSecond + 1;
+				int borderLeft = mappingBounds.Left - borderThicknessFirst;
+				int borderRight = mappingBounds.Right - borderThicknessSecond + 1;
+				int borderTop = mappingBounds.Top - borderThicknessFirst;
+				int borderBottom = mappingBounds.Bottom - borderThicknessSecond + 1;
 				Size hBorderSize = new Size(mappingBounds.Width + borderThicknessFirst * 2 + 1, borderThickness);
 				Size vBorderSize = new Size(borderThickness, mappingBounds.Height);
 				Color color = GraphicUtils.GetColor(ActualBorderColor, state);
-				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(binderLeft, binderTop), hBorderSize.Width, hBorderSize.Height), color));
-				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(binderLeft, binderBottom), hBorderSize.Width, hBorderSize.Height), color));
-				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(binderLeft, mappingBounds.Top), vBorderSize.Width, vBorderSize.Height), color));
-				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(binderRight, mappingBounds.Top), vBorderSize.Width, vBorderSize.Height), color));
+				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(borderLeft, borderTop), hBorderSize.Width, hBorderSize.Height), color));
+				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(borderLeft, borderBottom), hBorderSize.Width, hBorderSize.Height), color));
+				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(borderLeft, mappingBounds.Top), vBorderSize.Width, vBorderSize.Height), color));
+				command.AddChildCommand(new SolidRectangleGraphicsCommand(new ZPlaneRectangle(new DiagramPoint(borderRight, mappingBounds.Top), vBorderSize.Width, vBorderSize.Height), color));
 			}
 			if (xyViewData.AxisXViewData != null) {
 				command.AddChildCommand(AxisX.CreateGraphicsCommand(gr, xyViewData.CoordsCalculator, xyViewData.AxisXViewData.GridData));

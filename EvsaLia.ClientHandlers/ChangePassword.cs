@@ -10,7 +10,7 @@ namespace EvsaLia.ClientHandlers
     public class ChangePassword : IClientHandler
     {
         #region Vars
-        private static ChangePasswordResponse e;
+        private static ChangePasswordResponse onChangePassword;
         public Commands command { get { return Commands.changePassword; } }
         #endregion
         #region Events
@@ -19,16 +19,16 @@ namespace EvsaLia.ClientHandlers
             // Synchronized locks on the type because the accessor is static, so concurrent
             // subscriptions cannot lose one another.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { e += value; }
+            add { onChangePassword += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { e -= value; }
+            remove { onChangePassword -= value; }
         }
         #endregion
         #region ClientHandler
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // With no subscribers the answer is dropped without reading the message.
-            ChangePasswordResponse handler = e;
+            ChangePasswordResponse handler = onChangePassword;
             if (handler != null)
             {
                 object[] o = message.GetParams();

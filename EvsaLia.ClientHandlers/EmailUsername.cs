@@ -10,7 +10,7 @@ namespace EvsaLia.ClientHandlers
     public class EmailUsername : IClientHandler
     {
         #region Vars
-        private static EmailUsernameResponse i;
+        private static EmailUsernameResponse onEmailUsername;
         public Commands command { get { return Commands.emailUsername; } }
         #endregion
         #region Events
@@ -19,16 +19,16 @@ namespace EvsaLia.ClientHandlers
             // Synchronized on the type, since the accessor is static, so concurrent adds and
             // removes do not overwrite each other.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { i += value; }
+            add { onEmailUsername += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { i -= value; }
+            remove { onEmailUsername -= value; }
         }
         #endregion
         #region ClientHandler
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // If nobody subscribed, the message is ignored unread.
-            EmailUsernameResponse handler = i;
+            EmailUsernameResponse handler = onEmailUsername;
             if (handler != null)
             {
                 object[] o = message.GetParams();

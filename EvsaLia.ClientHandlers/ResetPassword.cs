@@ -10,7 +10,7 @@ namespace EvsaLia.ClientHandlers
     public class ResetPassword : IClientHandler
     {
         #region Vars
-        private static ResetPasswordResponse r;
+        private static ResetPasswordResponse onResetPassword;
         public Commands command { get { return Commands.resetPassword; } }
         #endregion
         #region Events
@@ -19,16 +19,16 @@ namespace EvsaLia.ClientHandlers
             // Static accessor, so Synchronized locks the type and keeps concurrent subscriptions
             // from being lost.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { r += value; }
+            add { onResetPassword += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { r -= value; }
+            remove { onResetPassword -= value; }
         }
         #endregion
         #region ClientHandler
         public void HandleCommand(int connectionID, CommandMessage message, ClientManager manager)
         {
             // Without subscribers the answer is discarded before its parameters are read.
-            ResetPasswordResponse handler = r;
+            ResetPasswordResponse handler = onResetPassword;
             if (handler != null)
             {
                 object[] o = message.GetParams();

@@ -33,10 +33,10 @@ namespace TORVEZA.Patch {
         /// </summary>
         public override void OnPostPatch(string updateDirectory) {
             ClearShaderCache();
-            LogictecWorkaround();
+            LogitechWorkaround();
         }
 
-        public static void LogictecWorkaround() {
+        public static void LogitechWorkaround() {
             try {
                 // add ForgedAlliance.exe to the Logitech process list
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Logitech\UMVPL\Service\Uprocesses", "ForgedAlliance.exe", 0);

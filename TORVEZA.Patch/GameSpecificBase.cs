@@ -74,7 +74,7 @@ namespace TORVEZA.Patch {
         /// means nothing matched.
         /// </summary>
         public virtual string FindKeyFilePath() {
-            string path = KeyFilePathFromReistry();
+            string path = KeyFilePathFromRegistry();
             if(ValidateKeyFilePath(path)) {
                 return path;
             }
@@ -124,7 +124,7 @@ namespace TORVEZA.Patch {
                 return key;
             }
         }
-        protected string KeyFilePathFromReistry() {
+        protected string KeyFilePathFromRegistry() {
             var key = SupComRegistryKey;
             if(key == null) {
                 return null;

@@ -107,7 +107,7 @@ namespace DevExpress.Xpo.Metadata
 	{
 		IDesignerHost host;
 		bool inited = false;
-		Hashtable list = new Hashtable();
+		Hashtable scannedAssemblies = new Hashtable();
 		public DesignTimeReflection(IServiceProvider provider)
 		{
 			host = (IDesignerHost)provider.GetService(typeof(IDesignerHost));
@@ -123,12 +123,12 @@ namespace DevExpress.Xpo.Metadata
 			{
 				return false;
 			}
-			if (list.Contains(asm))
-				return (bool)list[asm];
+			if (scannedAssemblies.Contains(asm))
+				return (bool)scannedAssemblies[asm];
 			// Records the assembly as false before the recursion. A cycle of references then stops
 			// here instead of looping, and an assembly still being scanned counts as not
 			// referencing the library.
-			list.Add(asm, false);
+			scannedAssemblies.Add(asm, false);
 			bool isOur = false;
 			string assemblyXPObjectName = typeof(IXPSimpleObject).Assembly.GetName().Name;
 			if (asm.GetName().Name == assemblyXPObjectName)
@@ -152,7 +152,7 @@ namespace DevExpress.Xpo.Metadata
 						QueryClassInfo(t);
 				}
 			}
-			list[asm] = isOur;
+			scannedAssemblies[asm] = isOur;
 			return isOur;
 		}
 		public override ICollection Classes
@@ -182,7 +182,7 @@ namespace DevExpress.Xpo.Metadata
 				inited = true;
 				Init(host.GetType(host.RootComponentClassName).Assembly.GetName());
 				// Cleared after the scan so the next rebuild loads every assembly again.
-				list.Clear();
+				scannedAssemblies.Clear();
 			}
 		}
 		protected override XPClassInfo ResolveClassInfoByName(string assemblyName, string typeName)

@@ -14,7 +14,7 @@ namespace DevExpress.Xpo.Metadata {
 	public sealed class ReflectionClassInfo:XPClassInfo {
 		public delegate void CreateType(TypeBuilder builder);
 		private delegate object CreatorDelegate(Session session,XPClassInfo ci);
-		#region IRelational
+		#region ICreator
 		public interface ICreator {
 			object Create(Session session,XPClassInfo ci);
 		}
@@ -91,7 +91,7 @@ namespace DevExpress.Xpo.Metadata {
 			protected virtual object InvokeConstructor(Session session, XPClassInfo ci) {
 				return Constr.Invoke(null);
 			}
-			#region IRelational Members
+			#region ICreator Members
 			object ICreator.Create(Session session, XPClassInfo ci) {
 				return InvokeConstructor(session, ci);
 			}
@@ -104,12 +104,12 @@ namespace DevExpress.Xpo.Metadata {
 			#endregion
 			protected virtual void EmitParameters(ILGenerator ilGenerator) {
 			}
-			private void CreateCreator(TypeBuilder RelType) {
-				RelType.AddInterfaceImplementation(typeof(ICreator));
-				MethodBuilder method = RelType.DefineMethod("Create", MethodAttributes.Public | MethodAttributes.Virtual, typeof(object), new Type[] {typeof(Session), typeof(XPClassInfo)});
+			private void CreateCreator(TypeBuilder typeBuilder) {
+				typeBuilder.AddInterfaceImplementation(typeof(ICreator));
+				MethodBuilder method = typeBuilder.DefineMethod("Create", MethodAttributes.Public | MethodAttributes.Virtual, typeof(object), new Type[] {typeof(Session), typeof(XPClassInfo)});
 				ILGenerator ilGenerator = method.GetILGenerator();
 				EmitCreator(ilGenerator);
-				RelType.DefineMethodOverride(method, typeof(ICreator).GetMethod("Create"));
+				typeBuilder.DefineMethodOverride(method, typeof(ICreator).GetMethod("Create"));
 			}
 			/// <summary>
 			/// The argument loads from EmitParameters must come before Newobj, because the

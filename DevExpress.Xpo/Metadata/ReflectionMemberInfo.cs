@@ -139,12 +139,12 @@ namespace DevExpress.Xpo.Metadata {
 		public override object GetConst(object target, XPMemberInfo targetMember) {
 			if(this==targetMember)
 				return target;
-			object affectiveValue=(valueParent!=null)?((ValueParentAccessor)Accessor).Accessor.
+			object effectiveValue=(valueParent!=null)?((ValueParentAccessor)Accessor).Accessor.
 						GetValue(valueParent.GetConst(target,targetMember)):
 						target;
-			if(NullValue!=null && NullValue.Equals(affectiveValue))
-				affectiveValue=null;
-			return affectiveValue;
+			if(NullValue!=null && NullValue.Equals(effectiveValue))
+				effectiveValue=null;
+			return effectiveValue;
 		}
 		public override object GetValue(object theObject) {
 			object res=Accessor.GetValue(theObject);
@@ -158,16 +158,16 @@ namespace DevExpress.Xpo.Metadata {
 				Accessor.SetValue(theObject,theValue==null?nullValue:theValue);
 		}
 		#region ConstructIL
-		private void CreateAcc(TypeBuilder RelType) {
-			RelType.AddInterfaceImplementation(typeof(IFieldAccessor));
-			MethodBuilder accessor = RelType.DefineMethod("GetValue", MethodAttributes.Public | MethodAttributes.Virtual, typeof(object), new Type[] {typeof(object)});
+		private void CreateAcc(TypeBuilder typeBuilder) {
+			typeBuilder.AddInterfaceImplementation(typeof(IFieldAccessor));
+			MethodBuilder accessor = typeBuilder.DefineMethod("GetValue", MethodAttributes.Public | MethodAttributes.Virtual, typeof(object), new Type[] {typeof(object)});
 			ILGenerator accGenerator=accessor.GetILGenerator();
 			CreateGetter(accGenerator);
-			RelType.DefineMethodOverride(accessor,typeof(IFieldAccessor).GetMethod("GetValue"));
-			accessor = RelType.DefineMethod("SetValue",MethodAttributes.Public | MethodAttributes.Virtual,null,new Type[] {typeof(object),typeof(object)});
+			typeBuilder.DefineMethodOverride(accessor,typeof(IFieldAccessor).GetMethod("GetValue"));
+			accessor = typeBuilder.DefineMethod("SetValue",MethodAttributes.Public | MethodAttributes.Virtual,null,new Type[] {typeof(object),typeof(object)});
 			accGenerator=accessor.GetILGenerator();
 			CreateSetter(accGenerator);
-			RelType.DefineMethodOverride(accessor,typeof(IFieldAccessor).GetMethod("SetValue"));
+			typeBuilder.DefineMethodOverride(accessor,typeof(IFieldAccessor).GetMethod("SetValue"));
 		}
 		private void CreateSetter(ILGenerator ilGenerator) {
 			Label lblNullValue=ilGenerator.DefineLabel();
