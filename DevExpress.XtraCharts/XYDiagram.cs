@@ -41,7 +41,7 @@ namespace DevExpress.XtraCharts {
 		/// Resolves the appearance on each access, so a change of the chart's appearance is picked
 		/// up without copying values.
 		/// </summary>
-		XYDiagramAppearance Appearance { get { RootAppearance appearance = CommonUtils.GetActualAppearance(this); return appearance.XYDiagramAppearance; } }
+		XYDiagramAppearance Appearance { get { return CommonUtils.GetActualAppearance(this).XYDiagramAppearance; } }
 		internal Color ActualBackColor { get { return this.backColor != Color.Empty ? this.backColor : Appearance.BackColor; } }
 		internal Color ActualBorderColor { get { return this.borderColor != Color.Empty ? this.borderColor : Appearance.BorderColor; } }
 		/// <summary>

@@ -139,8 +139,7 @@ namespace TORVEZA.Patch
         {
              get
             { 
-                string location = Assembly.GetExecutingAssembly().Location;
-                return Path.GetFileNameWithoutExtension(location);
+                return Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location);
             }
         }
 
@@ -205,16 +204,16 @@ namespace TORVEZA.Patch
         /// Example: "Applying File Patch for 'x'" becomes "Applying 'x'" after the third Replace,
         /// then "'x'".
         /// </summary>
-        private static string TrimProgressMessage(string obj)
+        private static string TrimProgressMessage(string message)
         {
-            obj = obj.Replace("for 'Supreme Commander\\", "for '");
-            obj = obj.Replace("of File 'Supreme Commander\\", "of File '");
-            obj = obj.Replace(" File Patch for ", " ");
-            if (obj.StartsWith("Applying"))
+            message = message.Replace("for 'Supreme Commander\\", "for '");
+            message = message.Replace("of File 'Supreme Commander\\", "of File '");
+            message = message.Replace(" File Patch for ", " ");
+            if (message.StartsWith("Applying"))
             {
-                obj = obj.Replace("Applying ", "");
+                message = message.Replace("Applying ", "");
             }
-            return obj;
+            return message;
         }
 
         #region Patch
@@ -229,10 +228,10 @@ namespace TORVEZA.Patch
                 File.SetAttributes(name, FileAttributes.Normal);
                 File.Delete(name);
             }
-            FileStream dll = File.Create(name);
-            dll.Write(data, 0, data.Length);
+            FileStream stream = File.Create(name);
+            stream.Write(data, 0, data.Length);
             
-            dll.Close();
+            stream.Close();
         }
 
         private bool Validate()
@@ -249,10 +248,9 @@ namespace TORVEZA.Patch
             if( !string.IsNullOrEmpty( _gamePatch.FileHash ) )
             {
                 bool foundMatch = false;
-                string md5hashfilepath = _keyFilePath;
                 // The hash file is expected next to the key file, so the key file name in the path
                 // is swapped for the hash file name.
-                md5hashfilepath = md5hashfilepath.Replace(_gamePatch.KeyFileName, _gamePatch.HashFileName);
+                string md5hashfilepath = _keyFilePath.Replace(_gamePatch.KeyFileName, _gamePatch.HashFileName);
                 if( !File.Exists(md5hashfilepath) )
                 {
                     OnError(StringTable.Unable_to_locate + " " + _gamePatch.HashFileName + "\n");
@@ -382,9 +380,7 @@ namespace TORVEZA.Patch
         {
             get 
             {
-                string s = Path.GetFileNameWithoutExtension(_gamePatch.KeyFileName);
-                s += ".patch";
-                return s; 
+                return Path.GetFileNameWithoutExtension(_gamePatch.KeyFileName) + ".patch";
             }
         }
 
@@ -403,8 +399,7 @@ namespace TORVEZA.Patch
             System.Environment.SetEnvironmentVariable("PATH", path);
 
             // Write out the _dll
-            string dllFile = Path.Combine(UpdatePath, "patchw32.torveza.dll");
-            // This name must match RTPatchAPI.PatchDllName.
+            string dllFile = Path.Combine(UpdatePath, RTPatchAPI.PatchDllName);
             CreateFile(dllFile, _dll);
 
             if (!File.Exists(dllFile))
@@ -422,7 +417,7 @@ namespace TORVEZA.Patch
 
         private void CleanupExtractedFiles()
         {
-            File.Delete(Path.Combine(UpdatePath, "patchw32.torveza.dll"));
+            File.Delete(Path.Combine(UpdatePath, RTPatchAPI.PatchDllName));
             File.Delete(Path.Combine(UpdatePath, ExtractedRTPatchFileName));
         }
 

@@ -30,7 +30,7 @@ namespace TORVEZA.Patch
         /// </summary>
         internal delegate UInt32 MyRTPatchApply(string cmdline, RTPatchNativeMethods.PatchCallback callback, bool waitFlag);
         internal delegate IntPtr PatchCallback(int id, IntPtr msg);
-        internal delegate UInt32 MyRTPatchSpace(string patchFile, IntPtr biggest, IntPtr newSystem, IntPtr old, IntPtr fies, bool ezpatch);
+        internal delegate UInt32 MyRTPatchSpace(string patchFile, IntPtr biggest, IntPtr newSystem, IntPtr old, IntPtr files, bool ezpatch);
     }
     #endregion Declares
 
@@ -78,9 +78,7 @@ namespace TORVEZA.Patch
 
             if (hDll.ToInt32() == 0)
             {
-                int LastError = RTPatchNativeMethods.GetLastError();
-                string errorID = " Error Code = " + LastError.ToString();
-                OnError(StringTable.CantLoadDll + errorID);
+                OnError(StringTable.CantLoadDll + " Error Code = " + RTPatchNativeMethods.GetLastError().ToString());
                 return false;
             }
 
@@ -233,7 +231,7 @@ namespace TORVEZA.Patch
             IntPtr result = Continue;
             if (_abort)
             {
-                result = new IntPtr(0);
+                result = IntPtr.Zero;
                 _abort = false;
             }
 

@@ -73,7 +73,6 @@ namespace TORVEZA.Setup.CustomActions
 					Registry.LocalMachine.OpenSubKey( reg_base, true).SetValue("TORVEZANetPath", dir );
 
 					// We also write this to current user for work-around for vista limitation.
-					reg_base = @"Software\TORVEZA\TORVEZANet";
 					if(Registry.CurrentUser.OpenSubKey(reg_base) == null )
 						Registry.CurrentUser.CreateSubKey( reg_base );
 					Registry.CurrentUser.OpenSubKey( reg_base, true).SetValue("TORVEZANetPath", dir );
@@ -169,7 +168,7 @@ namespace TORVEZA.Setup.CustomActions
 
 				// Let users create their own files in the application folder; the rule is not
 				// inherited and grants no delete, so the installed files stay as they are.
-				// se warning: http://support.microsoft.com/kb/926470
+				// see warning: http://support.microsoft.com/kb/926470
 				try
 				{
 					string dir_install = Path.GetDirectoryName(dir);
@@ -231,9 +230,9 @@ namespace TORVEZA.Setup.CustomActions
 					return "";
 				}
 				
-				string desktop = Registry.LocalMachine.OpenSubKey( regkeyBase, false ).GetValue("Common Programs").ToString();
-				TestLog(desktop);
-				return desktop;
+				string programs = Registry.LocalMachine.OpenSubKey( regkeyBase, false ).GetValue("Common Programs").ToString();
+				TestLog(programs);
+				return programs;
 			}
 			catch
 			{

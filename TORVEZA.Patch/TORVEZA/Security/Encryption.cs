@@ -18,13 +18,12 @@ namespace TORVEZA.Security {
             if(File.Exists(file) == false) {
                 return null;
             }
-            var Data = file;
             System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
             StringBuilder sBuilder = new StringBuilder();
 
             try {
-                foreach(byte data in md5.ComputeHash(File.ReadAllBytes(Data))) {
-                    sBuilder.Append(data.ToString("x2").ToLower());
+                foreach(byte data in md5.ComputeHash(File.ReadAllBytes(file))) {
+                    sBuilder.Append(data.ToString("x2"));
                 }
             } catch(System.Exception) {
                 return null;
